@@ -14,7 +14,7 @@ namespace ClipClop.User
         /// <summary>
         /// Any element name that is not sentence, folder or root is treated as a separator.
         /// </summary>
-        public static ContextMenuSettingDefinition.Classification GetClassification(XmlNode node)
+        public static ContextMenuSettingDefinition.Classification GetClassification(this XmlNode node)
         {
             if (ContextMenuSettingDefinition.Sentence_ == node.Name)
             {
@@ -34,7 +34,7 @@ namespace ClipClop.User
             return ContextMenuSettingDefinition.Classification.separator;
         }
 
-        public static ContextMenuSettingDefinition.SentenceType GetSentenceType(XmlNode node)
+        public static ContextMenuSettingDefinition.SentenceType GetSentenceType(this XmlNode node)
         {
             // Only sentence elements carry a type, so any other element is rejected.
             if (ContextMenuSettingDefinition.Sentence_ != node.Name)

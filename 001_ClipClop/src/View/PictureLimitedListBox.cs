@@ -351,6 +351,22 @@ namespace ClipClop.View
         /// </summary>
         public void Save(FileStream fs)
         {
+            // 前回保存した画像ファイルを消してから、先頭から順に画像をファイルに書き、
+            // そのファイル名を一行ずつストリームに書き込む。
+            foreach (string old in Directory.GetFiles(IMAGEDIRECOTRY_))
+            {
+                File.Delete(old);
+            }
+
+            using (StreamWriter writer = new StreamWriter(fs, System.Text.Encoding.UTF8))
+            {
+                foreach (ImagePair ip in this.Items)
+                {
+                    string name = CreateImageFileName();
+                    ip.original_.Save(name, ImageFormat.Png);
+                    writer.WriteLine(Path.GetFileName(name));
+                }
+            }
         }
 
         /// <summary>
@@ -358,6 +374,29 @@ namespace ClipClop.View
         /// </summary>
         private void Read(FileStream fs)
         {
+            string[] names;
+            using (StreamReader reader = new StreamReader(fs, System.Text.Encoding.UTF8))
+            {
+                names = reader.ReadToEnd().Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            }
+
+            // 古いものから先頭に挿入して、保存時の順序に戻す。読めない画像は飛ばす。
+            for (int i = names.Length - 1; i >= 0; i--)
+            {
+                try
+                {
+                    // ファイルを掴んだままにしないよう、複製してから閉じる。
+                    using (Image img = Image.FromFile(Path.Combine(IMAGEDIRECOTRY_, names[i])))
+                    {
+                        InsertHead(new Bitmap(img));
+                    }
+                }
+
+                catch (Exception err)
+                {
+                    Trace.WriteLine(err.Message);
+                }
+            }
         }
 
         /// <summary>

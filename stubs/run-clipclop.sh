@@ -1,0 +1,13 @@
+#!/bin/sh
+# ClipClop を X (Xvfb など) の上で Mono で起動する。Windows の代役 (stubs/) を外から使わせる。
+set -e
+stubs="$(cd "$(dirname "$0")" && pwd)"
+exe="$stubs/../001_ClipClop/bin/Debug/net48/ClipClop.exe"
+[ -f "$stubs/libuser32.so" ] && [ -f "$stubs/libkernel32.so" ] && [ -f "$stubs/wmsend" ] || "$stubs/build.sh"
+[ -f "$exe" ] || dotnet build "$stubs/../001_ClipClop/ClipClop.csproj"
+if command -v trayer >/dev/null && ! pgrep -x trayer >/dev/null; then
+	trayer --edge top --align right --widthtype request --height 24 &
+	sleep 1
+fi
+cd "$(dirname "$exe")"
+LD_LIBRARY_PATH="$stubs${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" LD_PRELOAD="$stubs/libkernel32.so" exec mono ClipClop.exe "$@"
