@@ -10,4 +10,7 @@ if command -v trayer >/dev/null && ! pgrep -x trayer >/dev/null; then
 	sleep 1
 fi
 cd "$(dirname "$exe")"
-LD_LIBRARY_PATH="$stubs${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" LD_PRELOAD="$stubs/libkernel32.so" exec mono ClipClop.exe "$@"
+# Windows の名前付きミューテックスの代わり: Mono のミューテックスはプロセスをまたがないので、
+# 2つめの起動はこのロックで直ちに終わる。
+LD_LIBRARY_PATH="$stubs${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" LD_PRELOAD="$stubs/libkernel32.so" \
+	exec flock -n "${TMPDIR:-/tmp}/ClipClop-$(id -u).lock" mono ClipClop.exe "$@"

@@ -77,7 +77,7 @@ namespace CaLib.Example
 			if (args.Length > 0)
 			{
 				Timer timer = new Timer { Interval = int.Parse(args[0]) * 1000 };
-				timer.Tick += (sender, e) => form.Close();
+				timer.Tick += (sender, e) => Application.Exit();
 				timer.Start();
 			}
 			Application.Run(form);
