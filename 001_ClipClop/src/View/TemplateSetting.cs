@@ -550,8 +550,8 @@ namespace ClipClop.View
 			}
 
 			try {
-				using( TemplateItemForm itemForm = new TemplateItemForm( snode.SentenceType, snode.DisplayString,
-					snode.DisplayValue, snode.LatterAttribute )) {
+				using( TemplateItemForm itemForm = new TemplateItemForm( snode.SentenceType, snode.NameAttribute,
+					snode.ValueAttribute, snode.LatterAttribute )) {
 					itemForm.StartPosition = FormStartPosition.Manual;
 					itemForm.Location = Control.MousePosition;
 
@@ -681,6 +681,7 @@ namespace ClipClop.View
 			else {
 				node.EditAttribute( node.SentenceType, e.Label, node.ValueAttribute, node.LatterAttribute );
 			}
+			bDutyFlag_ = true;
 			textBox.Text = node.DisplayValue;
 		}
 
@@ -875,6 +876,7 @@ namespace ClipClop.View
 			pnodeParent.Nodes.RemoveAt( iIndex );
 			pnodeParent.Nodes.Insert( iIndex, node );
 			pnodeParent.Nodes.Insert( iIndex + 1, pnode );
+			bDutyFlag_ = true;
 			// Reselected because removing the node from the collection drops the selection.
 			treeView.SelectedNode = node;
 		}
@@ -892,6 +894,7 @@ namespace ClipClop.View
 			nnodeParent.Nodes.RemoveAt( iIndex );
 			nnodeParent.Nodes.Insert( iIndex, nnode );
 			nnodeParent.Nodes.Insert( iIndex + 1, node );
+			bDutyFlag_ = true;
 			treeView.SelectedNode = node;
 		}
 
@@ -950,8 +953,9 @@ namespace ClipClop.View
 		void TemplateSetting_FormClosing( object sender, FormClosingEventArgs e )
 		{
 			// Cancel or a user close with changes needs confirmation. A confirmed discard returns
-			// before the password check below.
-			if( e.CloseReason == CloseReason.UserClosing ||
+			// before the password check below. Mono reports UserClosing for OK as well, so OK is
+			// excluded.
+			if( ( e.CloseReason == CloseReason.UserClosing && DialogResult != DialogResult.OK ) ||
 				DialogResult == DialogResult.Cancel ) {
 				if( bDutyFlag_ == false ) {
 					return;
