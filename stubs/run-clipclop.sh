@@ -5,6 +5,12 @@ stubs="$(cd "$(dirname "$0")" && pwd)"
 exe="$stubs/../001_ClipClop/bin/Debug/net48/ClipClop.exe"
 [ -f "$stubs/libuser32.so" ] && [ -f "$stubs/libkernel32.so" ] && [ -f "$stubs/wmsend" ] || "$stubs/build.sh"
 [ -f "$exe" ] || dotnet build "$stubs/../001_ClipClop/ClipClop.csproj"
+# Xvfb のように窓マネージャとトレイの無い X では openbox と trayer を起こす
+# (openbox は他の窓マネージャが動いていればそのまま終わる)
+if command -v openbox >/dev/null && ! pgrep -x openbox >/dev/null; then
+	openbox >/dev/null 2>&1 &
+	sleep 1
+fi
 if command -v trayer >/dev/null && ! pgrep -x trayer >/dev/null; then
 	trayer --edge top --align right --widthtype request --height 24 &
 	sleep 1
