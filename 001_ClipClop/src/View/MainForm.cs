@@ -521,7 +521,15 @@ namespace ClipClop.View
 		{
 			try
 			{
-				System.Diagnostics.Process.Start( Resources.ProjectPage );
+				// Mono 6 の Process.Start はファイルを既定のアプリ(xdg-open)に渡せないので、Windows 以外では xdg-open で開く
+				if( Environment.OSVersion.Platform == PlatformID.Unix )
+				{
+					System.Diagnostics.Process.Start( "xdg-open", Resources.ProjectPage );
+				}
+				else
+				{
+					System.Diagnostics.Process.Start( Resources.ProjectPage );
+				}
 			}
 			catch( Exception ex )
 			{

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows.Forms;
 using ClipClop.Model;
 
@@ -30,6 +31,12 @@ namespace ClipClop.View
 			setting_ = AplSetting.Create( setting.ToString() );
 			this.propertyGrid.SelectedObject = setting_;
 			this.textBoxPassword.Text = password;
+			// RefreshProperties.All の付いた項目(画像履歴の有効/無効)が変わったら読み直し、表示する項目を切り替える
+			// (Mono の PropertyGrid はこの属性を見ないため)
+			this.propertyGrid.PropertyValueChanged += ( s, e ) =>
+			{
+				if( RefreshPropertiesAttribute.All.Equals( e.ChangedItem.PropertyDescriptor.Attributes[typeof( RefreshPropertiesAttribute )] ) ) this.propertyGrid.Refresh();
+			};
 		}
 
 		#region Windows Form Designer generated code
