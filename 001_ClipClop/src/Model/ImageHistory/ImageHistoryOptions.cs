@@ -24,7 +24,7 @@ namespace ClipClop.Model.ImageHistory
 
 		private static readonly ushort[] MAX_IMAGE_RANGE = new ushort[2] { 1, 25 };
 
-		private static readonly ushort[] MAX_HIGHT_RANGE = new ushort[2] { 1, 256 };
+		private static readonly ushort[] MAX_HIGHT_RANGE = new ushort[2] { 1, 255 };
 
 		private ushort nMax_;
 
