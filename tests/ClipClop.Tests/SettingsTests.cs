@@ -319,6 +319,7 @@ namespace ClipClop.Tests
 					Assert.True( f.IsDisposed && h.IsDisposed );
 					Assert.False( ( (NotifyIcon)TestEnv.Field( f, "notifyIcon" ) ).Visible );
 				} );
+				Settings.Default.Save(); // Program.Main は Run から戻った後に保存する
 				Settings.Default.Reload();
 				Assert.Equal( "a.py", Settings.Default.LastScriptFilename );
 				Assert.Equal( geometry, Settings.Default.WindowGeometryHistoryForm );

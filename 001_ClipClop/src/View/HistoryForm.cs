@@ -648,8 +648,6 @@ namespace ClipClop.View
 				return;
 			}
 			ClipClop.Properties.Settings.Default.WindowGeometryHistoryForm = FormUtil.GeometryToString( this );
-			// 終了時は MainForm の FormClosing が先に設定を保存しているので、ここでも保存する。
-			ClipClop.Properties.Settings.Default.Save();
 		}
 		
 		public void InsertHead(string text)
