@@ -91,6 +91,8 @@ namespace ClipClop.Tests
 		static string SaveAs( Action click, string path )
 		{
 			string shown = null;
+			// 前に保存したフォルダから開く（Mono のダイアログは初期フォルダが仮想の Desktop だとフルパスでも保存しない）
+			Settings.Default.InitialDirectoryTextFile = Settings.Default.InitialDirectoryImageFile = Path.GetDirectoryName( path );
 			TestEnv.Answer = d =>
 			{
 				ComboBox name = All( d ).OfType<ComboBox>().First( c => c.DropDownStyle == ComboBoxStyle.DropDown );
