@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Windows.Forms;
 using WinApi;
 
@@ -52,7 +53,20 @@ namespace CaLib.User
 				case User32.Message.WM_DRAWCLIPBOARD:
 					if (Valid && ClipboardNotifyHandler != null)
 					{
-						ClipboardNotifyHandler(this, new ClipboardEventNotifyArgs(Clipboard.GetDataObject()));
+						// 読めないクリップボード(他のプログラムが開いている、Mono が変換できない形式など)はこの通知だけ飛ばす
+						ClipboardEventNotifyArgs args = null;
+						try
+						{
+							args = new ClipboardEventNotifyArgs(Clipboard.GetDataObject());
+						}
+						catch (Exception ex)
+						{
+							Trace.WriteLine("ClipboardViewer: " + ex.Message);
+						}
+						if (args != null)
+						{
+							ClipboardNotifyHandler(this, args);
+						}
 					}
 					if (nextViewer_ != IntPtr.Zero)
 					{

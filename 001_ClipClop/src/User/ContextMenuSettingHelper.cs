@@ -187,9 +187,7 @@ namespace ClipClop.User
 					ret.Append(str[i]);
 				}
 			}
-			// string.Format with no arguments still parses braces, so braces in the value can
-			// throw FormatException.
-			return string.Format(ret.ToString());
+			return ret.ToString();
 		}
 		
 		/// <summary>

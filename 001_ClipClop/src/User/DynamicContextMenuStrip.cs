@@ -92,12 +92,18 @@ namespace ClipClop.User
 				return menuItem;
 			}
 			
-			public void StartProcess(string exeString)
+			public void StartProcess(string exeString, bool document = false)
 			{
 				try {
 					// Any failure, such as a missing file, is caught and shown as an error dialog,
 					// so a bad path never throws out of the menu click.
-					Process.Start(exeString);
+					// Mono 6 の Process.Start は文書を既定のアプリに渡せないので、Windows 以外では文書を xdg-open に渡す
+					if (document && Environment.OSVersion.Platform == PlatformID.Unix) {
+						Process.Start("xdg-open", "\"" + exeString + "\"");
+					}
+					else {
+						Process.Start(exeString);
+					}
 				}
 				catch (Exception ex) {
 					Util.ShowError(ClipClop.Properties.Resources.EF003 +
@@ -126,7 +132,7 @@ namespace ClipClop.User
 						break;
 					case ContextMenuSettingDefinition.SentenceType.editfile:
 						//	編集
-						StartProcess(aplSetting_.templateFilePath_);
+						StartProcess(aplSetting_.templateFilePath_, true);
 						break;
 					case ContextMenuSettingDefinition.SentenceType.clipboardhistory:
 						//	クリップボード履歴を追加する親メニュー

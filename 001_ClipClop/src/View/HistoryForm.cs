@@ -667,7 +667,7 @@ namespace ClipClop.View
 			comboBoxScriptFile.Items.Clear();
 			comboBoxScriptFile.Items.Add(Properties.Resources.CmbNoScript);
 			comboBoxScriptFile.SelectedIndex = 0;
-			if( string.IsNullOrEmpty( folder ) ) {
+			if( string.IsNullOrEmpty( folder ) || !Directory.Exists( folder ) ) {
 				return;
 			}
 			string[] files = Directory.GetFiles(folder, Properties.Settings.Default.ScriptFileExt);

@@ -44,6 +44,11 @@ namespace ClipClop.View
 		private ContextMenuSettingManager cntxtMenuSettingManager_ = new ContextMenuSettingManager();
 
 		private bool bReady_;
+		/// <summary>
+		/// Activated から Deactivate までの間 true。Mono はモーダルダイアログで無効にされている間の
+		/// 非アクティブ化を捨てるので、エラーの箱の後は隠れていても true のまま残ることがある。
+		/// </summary>
+		private bool bActive_;
 		private ScriptManager scriptManager_ = new ScriptManager();
 
 		private LogForm logForm_;
@@ -126,8 +131,8 @@ namespace ClipClop.View
 					Trace.WriteLine( "初期定型文定義ファイルコピーで例外：" + ex.Message );
 				}
 			}
-			// The popup is created and the template is read before the history file. A failure in
-			// either one skips the history read but not the buffer read below.
+			// The popup is created and the template is read first. The history and the buffer
+			// reads below each have their own try, so a template error skips neither of them.
 			try
 			{
 				contextMenuStripPopup_ = new DynamicContextMenuStrip( this.components );
@@ -138,18 +143,23 @@ namespace ClipClop.View
 				contextMenuStripPopup_.Closed += new ToolStripDropDownClosedEventHandler( OnContextMenuClosed );
 
 				ReadTemplateSettingFile( true );
-
-				if( setting_.bInheritHistory_ )
-				{
-					historyForm_.Read( System.IO.Path.Combine( AplSetting.APP_DATA_FOLDER_, Settings.Default.HistoryFileName ) );
-					historyForm_.ReadImage( System.IO.Path.Combine( AplSetting.APP_DATA_FOLDER_, Settings.Default.ImageFileName ) );
-				}
 			}
 			catch( Exception ex )
 			{
 				Util.ShowError( ex.Message );
 			}
-			// The buffer read has its own try, so a history read error does not stop it.
+			if( setting_.bInheritHistory_ )
+			{
+				try
+				{
+					historyForm_.Read( System.IO.Path.Combine( AplSetting.APP_DATA_FOLDER_, Settings.Default.HistoryFileName ) );
+					historyForm_.ReadImage( System.IO.Path.Combine( AplSetting.APP_DATA_FOLDER_, Settings.Default.ImageFileName ) );
+				}
+				catch( Exception ex )
+				{
+					Util.ShowError( ex.Message );
+				}
+			}
 			if( setting_.bUseBufferText_ )
 			{
 				try
@@ -292,8 +302,14 @@ namespace ClipClop.View
 				contextMenuStripPopup_.LastAvtiveWindow = lastWnd;
 
 				// The form is placed at the cursor. Activated then shows the popup menu at the
-				// mouse position.
+				// mouse position. A form that still counts itself active (see bActive_) would get
+				// no Activated, so the dropped deactivation is delivered first.
 				Location = cp;
+				if( bActive_ )
+				{
+					Message m = Message.Create( Handle, (int)WinApi.User32.Message.WM_ACTIVATE, IntPtr.Zero, IntPtr.Zero );
+					base.WndProc( ref m );
+				}
 				Open();
 			}
 			catch( Exception ex )
@@ -318,7 +334,16 @@ namespace ClipClop.View
 				{
 					throw new FundamentalException( Resources.EF010 );
 				}
-				cntxtMenuSettingManager_.Document.Decrypt( templateFilePassword_ );
+				try
+				{
+					cntxtMenuSettingManager_.Document.Decrypt( templateFilePassword_ );
+				}
+				catch
+				{
+					// 復号できなかったパスワードは持たず、次の読込で尋ね直す
+					templateFilePassword_ = null;
+					throw;
+				}
 			}
 			return bRetreived;
 		}
@@ -543,6 +568,7 @@ namespace ClipClop.View
 		/// </summary>
 		private void MainForm_Activated( object sender, EventArgs e )
 		{
+			bActive_ = true;
 			// ステータスアイコン右クリック対応
 			if( this.ContextMenuStrip != null )
 			{
@@ -556,6 +582,7 @@ namespace ClipClop.View
 		/// </summary>
 		private void MainForm_Deactivate( object sender, EventArgs e )
 		{
+			bActive_ = false;
 			if( !this.ContextMenuStrip.Visible ) return;
 			this.Close();
 		}

@@ -11,6 +11,7 @@ namespace WinApi
 		/// <summary>ウィンドウメッセージ</summary>
 		public enum Message
 		{
+			WM_ACTIVATE = 0x0006,
 			WM_DRAWCLIPBOARD = 0x0308,
 			WM_CHANGECBCHAIN = 0x030D,
 			WM_HOTKEY = 0x0312,
