@@ -91,22 +91,39 @@ BOOL UnregisterHotKey(HWND hwnd, int id)
 	return remove(state(n, p, sizeof p)) == 0;
 }
 
-HWND SetClipboardViewer(HWND hwnd)
+/* 記録されているビューア (チェインの次) を返し、hwnd を新しい先頭として記録する */
+static HWND swap_viewer(HWND hwnd)
 {
 	char p[4096];
-	FILE *f = fopen(state("clipboard", p, sizeof p), "w");
+	unsigned long prev = 0;
+	FILE *f = fopen(state("clipboard", p, sizeof p), "r");
 	if (f) {
-		fprintf(f, "%lu\n", (unsigned long)(uintptr_t)hwnd);
+		if (fscanf(f, "%lu", &prev) != 1)
+			prev = 0;
 		fclose(f);
 	}
-	return 0;
+	if (hwnd) {
+		f = fopen(p, "w");
+		if (f) {
+			fprintf(f, "%lu\n", (unsigned long)(uintptr_t)hwnd);
+			fclose(f);
+		}
+	} else {
+		remove(p);
+	}
+	return (HWND)(uintptr_t)prev;
+}
+
+HWND SetClipboardViewer(HWND hwnd)
+{
+	return swap_viewer(hwnd);
 }
 
 BOOL ChangeClipboardChain(HWND hwndRemove, HWND hwndNext)
 {
-	char p[4096];
-	(void)hwndRemove;
-	(void)hwndNext;
-	remove(state("clipboard", p, sizeof p));
+	/* 先頭が外れるなら次を先頭にする (途中の窓の付け替えは各ビューアが WM_CHANGECBCHAIN でする) */
+	HWND head = swap_viewer(hwndNext);
+	if (head != hwndRemove)
+		swap_viewer(head);
 	return 1;
 }

@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using CaLib.User;
 using ClipClop.Model;
 using ClipClop.Properties;
+using ClipClop.User;
 using ClipClop.View;
 using Xunit;
 
@@ -265,13 +266,30 @@ namespace ClipClop.Tests
 				TestEnv.Call( f, "MainForm_FormClosing", f, new FormClosingEventArgs( CloseReason.ApplicationExitCall, false ) );
 				Assert.Equal( 2, Directory.GetFiles( PictureLimitedListBox.IMAGEDIRECOTRY_ ).Length );
 			} );
-			Run( "MaxBufferText=2", ( f, h ) =>
+			// 暗号化された定型文のパスワードを起動時に取り消しても、履歴は読む
+			string template = AplSetting.Create( "" ).templateFilePath_;
+			XmlCipheredDocument d = new XmlCipheredDocument();
+			d.Read( template );
+			d.SetEncryptionAttribute( true );
+			d.SaveTo( template, "pw" );
+			TestEnv.Answer = p => p.DialogResult = DialogResult.Cancel;
+			try
 			{
-				Assert.Equal( new[] { "three", "two", "one" }, Items( h.listBoxHistory ) );
-				Assert.Equal( new[] { "three", "two" }, Items( Get<ListBox>( h, "listBoxBuffer" ) ) );
-				Assert.Equal( new[] { Color.Blue.ToArgb(), Color.Red.ToArgb() },
-					h.listBoxPicture.Items.Cast<PictureLimitedListBox.ImagePair>().Select( ip => ( (Bitmap)ip.original_ ).GetPixel( 1, 1 ).ToArgb() ) );
-			}, true );
+				Run( "MaxBufferText=2", ( f, h ) =>
+				{
+					Assert.Equal( Resources.EF010, TestEnv.Messages.Last() );
+					Assert.Equal( new[] { "three", "two", "one" }, Items( h.listBoxHistory ) );
+					Assert.Equal( new[] { "three", "two" }, Items( Get<ListBox>( h, "listBoxBuffer" ) ) );
+					Assert.Equal( new[] { Color.Blue.ToArgb(), Color.Red.ToArgb() },
+						h.listBoxPicture.Items.Cast<PictureLimitedListBox.ImagePair>().Select( ip => ( (Bitmap)ip.original_ ).GetPixel( 1, 1 ).ToArgb() ) );
+				}, true );
+			}
+			finally
+			{
+				TestEnv.Answer = null;
+				lock( TestEnv.Messages ) TestEnv.Messages.Clear();
+				File.Delete( template );
+			}
 			foreach( string n in new[] { Settings.Default.HistoryFileName, Settings.Default.ImageFileName, Settings.Default.BufferFileName } ) File.Delete( Data( n ) );
 		}
 
@@ -301,6 +319,12 @@ namespace ClipClop.Tests
 				Assert.Equal( "xyz", h.History[0] );
 				Assert.StartsWith( "[script] ", log[n].Msg );
 				Assert.Contains( "undefined_name", log[n].Msg );
+
+				// 無いフォルダは（スクリプトなし）だけにする
+				Get<AplSetting>( f, "setting_" ).sriptFileFolder_ = Path.Combine( dir, "none" );
+				TestEnv.Call( f, "UpdateScriptManager" );
+				Assert.Equal( new[] { Resources.CmbNoScript }, combo.Items.Cast<string>() );
+				Assert.Equal( "", h.ScriptFile );
 
 				h.Read( Path.Combine( dir, "none" ) );
 				h.ReadImage( Path.Combine( dir, "none" ) );

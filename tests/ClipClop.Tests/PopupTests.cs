@@ -150,21 +150,28 @@ namespace ClipClop.Tests
 		}
 
 		[Fact]
-		public void Menu_FoldersSeparatorsTemplatesAndComplexPasteIntoTheFocusedWindow()
+		public void Menu_FoldersSeparatorsTemplatesComplexAndEditfile()
 		{
 			Write( "<folder name=\"F\"><sentence type=\"template\" value=\"in folder\" /></folder><separator />" +
-				"<sentence type=\"template\" name=\"date\" value=\"\\Y-\\0m-\\0d \\\\\" />" +
-				"<sentence type=\"complex\" name=\"kakko\" value=\"「\" latter=\"」\" />" );
+				"<sentence type=\"template\" name=\"date\" value=\"{ \\Y-\\0m-\\0d \\\\ puts(&quot;\\n&quot;); }\" />" +
+				"<sentence type=\"complex\" name=\"kakko\" value=\"「\" latter=\"」\" />" +
+				"<sentence type=\"editfile\" name=\"edit\" value=\"edit\" />" );
 			DynamicContextMenuStrip s = Popup();
-			Assert.Equal( 4, s.Items.Count );
+			Assert.Equal( 5, s.Items.Count );
 			Assert.IsType<ToolStripSeparator>( s.Items[1] );
 			Assert.Equal( "in folder", Item( s.Items, "F" ).DropDownItems[0].Text );
 
-			Choose( Item( s.Items, "date" ), DateTime.Now.ToString( "yyyy-MM-dd" ) + " \\" );
+			// 置き換え後の値は書いたとおり（中かっこもそのまま）
+			Choose( Item( s.Items, "date" ), "{ " + DateTime.Now.ToString( "yyyy-MM-dd" ) + " \\ puts(\"\\n\"); }" );
 			Assert.True( WinStub.Pump( () => !f_.Visible ) );
 			// complex は value を貼り付け、latter をクリップボードに残す
 			Choose( Item( Popup().Items, "kakko" ), "」" );
 			Assert.True( WinStub.Pump( () => !f_.Visible ) );
+			// editfile は定型文ファイルをデスクトップの既定のアプリ（xdg-open）に渡す
+			string opened = TestEnv.Opener();
+			Item( Popup().Items, "edit" ).PerformClick();
+			Assert.True( WinStub.Pump( () => File.Exists( opened ) && new FileInfo( opened ).Length > 0, 10000 ) );
+			Assert.Equal( Path.GetFullPath( path_ ), File.ReadAllText( opened ).Trim() );
 			Assert.Empty( TestEnv.Messages );
 		}
 
@@ -226,11 +233,22 @@ namespace ClipClop.Tests
 			Popup();
 			Assert.Equal( "パスワードが違うか、暗号文が壊れています。", TestEnv.Messages.Last() );
 
-			TestEnv.SetField( f_, "templateFilePassword_", "pw" );
+			// 違ったパスワードは持たず、次のホットキーで尋ね直す
+			TestEnv.Answer = p =>
+			{
+				( (TextBox)TestEnv.Field( p, "textBoxPassword" ) ).Text = "pw";
+				p.DialogResult = DialogResult.OK;
+			};
 			int n = TestEnv.Messages.Count;
-			Item( Popup().Items, "x" ).PerformClick();
+			ToolStripMenuItem x = Item( Popup().Items, "x" );
+			// エラーの箱が出ている間に、窓マネージャのようにアクティブな窓を移す
+			Activate( target_.Handle, false );
+			x.PerformClick();
 			Assert.True( WinStub.Pump( () => TestEnv.Messages.Count > n, 10000 ) );
 			Assert.StartsWith( Resources.EF003, TestEnv.Messages.Last() );
+			// 箱の後も次のホットキーでメニューが開く
+			Popup().Close();
+			Assert.True( WinStub.Pump( () => !f_.Visible ) );
 		}
 
 		[Fact]

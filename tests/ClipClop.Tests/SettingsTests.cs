@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -255,12 +254,7 @@ namespace ClipClop.Tests
 		[Fact]
 		public void About_ShowsNameAndVersion_AndHelpHandsTheReadmeBesideTheProgramToTheOpener()
 		{
-			// デスクトップの xdg-open の代わりに、渡されたファイルを記録するもの
-			string bin = Directory.CreateDirectory( Path.Combine( TestEnv.Home, "bin" ) ).FullName, opened = Path.Combine( bin, "opened" );
-			File.WriteAllText( Path.Combine( bin, "xdg-open" ), "#!/bin/sh\necho \"$PWD/$1\" > " + opened + "\n" );
-			Process.Start( "chmod", "+x " + Path.Combine( bin, "xdg-open" ) ).WaitForExit();
-			string path = Environment.GetEnvironmentVariable( "PATH" ), cwd = Environment.CurrentDirectory;
-			Environment.SetEnvironmentVariable( "PATH", bin + ":" + path );
+			string opened = TestEnv.Opener(), cwd = Environment.CurrentDirectory;
 			// 起動スクリプトと同じく、プログラムのフォルダで動かす
 			Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
 			Reset();
@@ -288,7 +282,6 @@ namespace ClipClop.Tests
 			}
 			finally
 			{
-				Environment.SetEnvironmentVariable( "PATH", path );
 				Environment.CurrentDirectory = cwd;
 			}
 		}

@@ -97,6 +97,24 @@ namespace ClipClop.Tests
 			o.GetType().GetField( name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public ).SetValue( o, value );
 		}
 
+		/// <summary>
+		/// デスクトップの xdg-open の代わりに、渡されたファイルの絶対パスを記録するものを PATH の先頭に置き、
+		/// その記録ファイル（まだ無い）を返す。
+		/// </summary>
+		public static string Opener()
+		{
+			string bin = Path.Combine( Home, "bin" ), opened = Path.Combine( bin, "opened" ), opener = Path.Combine( bin, "xdg-open" );
+			if( !File.Exists( opener ) )
+			{
+				Directory.CreateDirectory( bin );
+				File.WriteAllText( opener, "#!/bin/sh\nreadlink -f \"$1\" > " + opened + "\n" );
+				System.Diagnostics.Process.Start( "chmod", "+x " + opener ).WaitForExit();
+				Environment.SetEnvironmentVariable( "PATH", bin + ":" + Environment.GetEnvironmentVariable( "PATH" ) );
+			}
+			File.Delete( opened );
+			return opened;
+		}
+
 		/// <summary>フォームのメニュー項目（フィールド名）をクリックする。</summary>
 		public static void Click( object form, string menuItem )
 		{
