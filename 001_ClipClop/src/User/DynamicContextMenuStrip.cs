@@ -97,9 +97,8 @@ namespace ClipClop.User
 				try {
 					// Any failure, such as a missing file, is caught and shown as an error dialog,
 					// so a bad path never throws out of the menu click.
-					// Mono 6 の Process.Start は文書を既定のアプリに渡せないので、Windows 以外では文書を xdg-open に渡す
-					if (document && Environment.OSVersion.Platform == PlatformID.Unix) {
-						Process.Start("xdg-open", "\"" + exeString + "\"");
+					if (document) {
+						Util.OpenDocument(exeString);
 					}
 					else {
 						Process.Start(exeString);

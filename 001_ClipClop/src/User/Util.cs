@@ -16,6 +16,22 @@ namespace ClipClop.User
 		/// <summary>ファイル名に使えない文字</summary>
 		private const string INVALID_CHARS_ = "\\/:*?\"<>|";
 
+		/// <summary>
+		/// 文書を既定のアプリで開きます。Mono 6 の Process.Start は文書を既定のアプリに渡せないので、
+		/// Windows 以外では xdg-open に渡します。
+		/// </summary>
+		public static void OpenDocument(string path)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				System.Diagnostics.Process.Start("xdg-open", "\"" + path + "\"");
+			}
+			else
+			{
+				System.Diagnostics.Process.Start(path);
+			}
+		}
+
 		/// <summary>エラーを表示します。</summary>
 		public static void ShowError(string message)
 		{

@@ -546,15 +546,7 @@ namespace ClipClop.View
 		{
 			try
 			{
-				// Mono 6 の Process.Start はファイルを既定のアプリ(xdg-open)に渡せないので、Windows 以外では xdg-open で開く
-				if( Environment.OSVersion.Platform == PlatformID.Unix )
-				{
-					System.Diagnostics.Process.Start( "xdg-open", Resources.ProjectPage );
-				}
-				else
-				{
-					System.Diagnostics.Process.Start( Resources.ProjectPage );
-				}
+				Util.OpenDocument( Resources.ProjectPage );
 			}
 			catch( Exception ex )
 			{
