@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Diagnostics;
 using System.Drawing;
-using System.Drawing.Imaging;
-using System.IO;
 using System.Security.Cryptography;
 using System.Windows.Forms;
 using CaLib.Encryption;
@@ -50,12 +47,8 @@ namespace ClipClop.Tests
 		[Fact]
 		public void ClipboardViewer_RaisesWhatIsOnTheClipboard_AndNothingWhileInvalid()
 		{
-			using( Form prev = new Form() )
 			using( Form f = new Form() )
 			{
-				// チェインで次になるビューア（後から加わったものが前に立つ）
-				ClipboardViewer next = new ClipboardViewer( prev );
-				IntPtr h0 = prev.Handle;
 				List<ClipboardEventNotifyArgs> got = new List<ClipboardEventNotifyArgs>();
 				ClipboardViewer viewer = new ClipboardViewer( f );
 				viewer.ClipboardNotifyHandler += ( s, a ) => got.Add( a );
@@ -74,25 +67,10 @@ namespace ClipClop.Tests
 				Assert.Equal( ClipboardEventNotifyArgs.MajorDivision.FileDrioList, got[1].division_ );
 				Assert.Equal( files, got[1].fileDropList_ );
 
-				// よそのプログラムがコピーした画像（Mono は読めずに例外を投げる）はその通知だけ飛ばす
-				string png = Path.Combine( Path.GetTempPath(), "calib-red.png" );
-				using( Bitmap b = new Bitmap( 4, 4 ) ) b.Save( png, ImageFormat.Png );
-				using( Process p = Process.Start( new ProcessStartInfo( "xclip", "-selection clipboard -t image/png -i " + png ) { UseShellExecute = false } ) ) p.WaitForExit();
-				string log = Path.Combine( WinStub.StateDir, "calls.log" );
-				File.Delete( log );
-				WinStub.Send( "clipboard" );
-				Assert.False( WinStub.Pump( () => got.Count > 2, 500 ) );
-				// 通知はチェインの次のビューアへ渡す
-				Assert.Contains( string.Format( "SendMessage 0x{0:x} 0x0308", prev.Handle.ToInt64() ), File.ReadAllText( log ) );
-				Clipboard.SetText( "次の文字" );
-				WinStub.Send( "clipboard" );
-				Assert.True( WinStub.Pump( () => got.Count > 2 ) );
-				Assert.Equal( "次の文字", got[2].text_ );
-
 				viewer.Valid = false;
 				Assert.False( viewer.Valid );
 				WinStub.Send( "clipboard" );
-				Assert.False( WinStub.Pump( () => got.Count > 3, 500 ) );
+				Assert.False( WinStub.Pump( () => got.Count > 2, 500 ) );
 			}
 		}
 

@@ -170,7 +170,7 @@ namespace ClipClop.Tests
 			// editfile は定型文ファイルをデスクトップの既定のアプリ（xdg-open）に渡す
 			string opened = TestEnv.Opener();
 			Item( Popup().Items, "edit" ).PerformClick();
-			Assert.True( WinStub.Pump( () => File.Exists( opened ) && new FileInfo( opened ).Length > 0, 10000 ) );
+			Assert.True( WinStub.Pump( () => File.Exists( opened ), 10000 ) );
 			Assert.Equal( Path.GetFullPath( path_ ), File.ReadAllText( opened ).Trim() );
 			Assert.Empty( TestEnv.Messages );
 		}

@@ -107,7 +107,7 @@ namespace ClipClop.Tests
 			if( !File.Exists( opener ) )
 			{
 				Directory.CreateDirectory( bin );
-				File.WriteAllText( opener, "#!/bin/sh\nreadlink -f \"$1\" > " + opened + "\n" );
+				File.WriteAllText( opener, "#!/bin/sh\nreadlink -f \"$1\" > " + opened + ".tmp && mv " + opened + ".tmp " + opened + "\n" );
 				System.Diagnostics.Process.Start( "chmod", "+x " + opener ).WaitForExit();
 				Environment.SetEnvironmentVariable( "PATH", bin + ":" + Environment.GetEnvironmentVariable( "PATH" ) );
 			}
