@@ -132,6 +132,9 @@ namespace ClipClop.Tests
 			d.SetEncryptionAttribute( true );
 			d.SaveTo( path_, "pw" );
 			Assert.DoesNotContain( "ひらけごま", File.ReadAllText( path_ ) );
+			// 書けなかった保存の後も、メモリ上の文書は平文に戻る
+			Assert.ThrowsAny<IOException>( () => d.SaveTo( Path.Combine( path_, "x" ), "pw" ) );
+			Assert.Contains( "ひらけごま", d.OuterXml );
 
 			int asked = 0;
 			TestEnv.Answer = p =>
@@ -180,13 +183,20 @@ namespace ClipClop.Tests
 		{
 			HistoryForm h = (HistoryForm)TestEnv.Field( f_, "historyForm_" );
 			h.History.Clear();
+			// 履歴が空のうちに開いても、項目はサブメニュー（矢印とマウスで開く働き）を保つ
+			Write( "<sentence type=\"clipboardhistory\" name=\"履歴\" value=\"履歴\" />" );
+			DynamicContextMenuStrip s = Popup();
+			ToolStripMenuItem empty = Item( s.Items, "履歴" );
+			empty.ShowDropDown();
+			Assert.True( empty.HasDropDownItems );
+			s.Close();
+			Assert.True( WinStub.Pump( () => !f_.Visible ) );
 			foreach( string t in new[] { "oldest", "line1\nline2 long", "newest" } ) h.InsertHead( t );
 			int max = Settings.Default.MaxHistoryInMenu, len = Settings.Default.MaxHistoryItemLength;
 			Settings.Default.MaxHistoryInMenu = 2;
 			Settings.Default.MaxHistoryItemLength = 8;
 			try
 			{
-				Write( "<sentence type=\"clipboardhistory\" name=\"履歴\" value=\"履歴\" />" );
 				ToolStripMenuItem hist = Item( Popup().Items, "履歴" );
 				hist.ShowDropDown();
 				Assert.True( WinStub.Pump( () => hist.DropDown.Visible ) );

@@ -230,6 +230,11 @@ namespace ClipClop.User
 					subMenuItem.OnStringPaste += hdr_;
 					DropDownItems.Add(subMenuItem);
 				}
+				// With no history a disabled placeholder stays, so the item keeps its submenu and
+				// opens again once history exists.
+				if (DropDownItems.Count == 0) {
+					DropDownItems.Add(string.Empty).Enabled = false;
+				}
 			}
 		}
 		#endregion
@@ -367,8 +372,9 @@ namespace ClipClop.User
 			try {
 				// Index entries are added only on success, so a path that fails is retried on
 				// every menu build.
-				var icon = Icon.ExtractAssociatedIcon(exePath);
-				imageList.Images.Add(icon);
+				using (var icon = Icon.ExtractAssociatedIcon(exePath)) {
+					imageList.Images.Add(icon);
+				}
 				exePathToImageIndex.Add(exePath, imageList.Images.Count - 1);
 				return imageList.Images[imageList.Images.Count - 1];
 			}

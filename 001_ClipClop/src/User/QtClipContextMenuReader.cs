@@ -80,10 +80,9 @@ namespace ClipClop.User
             // < であればフォルダの終了とする
             if (line[0] == '<')
             {
-                // Each '<' moves up one level. More '<' lines than '>' lines climb past the root,
-                // to the document node and then to null; a null current element then fails at the
-                // next append.
-                return currentElement.ParentNode;
+                // Each '<' moves up one level. A '<' with no open folder would climb past the root,
+                // so it gives null and the read fails at that line.
+                return currentElement.ParentNode as XmlElement;
             }
 
             if (!ParseSentence(currentElement, line, doc_))

@@ -176,12 +176,17 @@ namespace ClipClop.User
 
 			// 暗号化して保存
 			RecursiveEncrypt(this.GetRoot(), password);
-			// The file gets the ciphertext; if Save throws, the in-memory tree stays encrypted
-			// because the decrypt below is skipped.
-			this.Save(filePath);
-
-			// 元に戻す
-			RecursiveDecrypt(this.GetRoot(), password);
+			// The file gets the ciphertext; the in-memory tree is decrypted again even if Save
+			// throws.
+			try
+			{
+				this.Save(filePath);
+			}
+			finally
+			{
+				// 元に戻す
+				RecursiveDecrypt(this.GetRoot(), password);
+			}
 		}
 
 		/// <summary>

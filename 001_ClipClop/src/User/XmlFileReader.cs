@@ -39,6 +39,7 @@ namespace ClipClop.User
 				xmlReaderSettings.IgnoreComments = true;
 				xmlReaderSettings.IgnoreWhitespace = true;
 				xmlReaderSettings.Schemas.Add(null, schema);
+				schema.Close();
 				xmlReaderSettings.ValidationEventHandler += SchemaValidationHandler;
 				xmlReaderSettings.ValidationType = ValidationType.Schema;
 				using (XmlReader xmlReader = XmlReader.Create(filepath, xmlReaderSettings))

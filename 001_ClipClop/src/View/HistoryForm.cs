@@ -503,8 +503,7 @@ namespace ClipClop.View
 				else
 				{
 					// Row 0 is only removed here, and the edited text goes to the clipboard
-					// instead. A failed clipboard write is swallowed, so the row can disappear
-					// without anything taking its place.
+					// instead. If the clipboard write fails, the edited text goes back into row 0.
 					this.listBoxHistory.Items.RemoveAt(0);
 					DataObject data = new DataObject();
 					data.SetData(form.HistoryString);
@@ -516,6 +515,7 @@ namespace ClipClop.View
 					catch (ExternalException)
 					{
 						//操作は成功しなかった場合はスロー
+						this.listBoxHistory.Items.Insert(0, form.HistoryString);
 					}
 				}
 			}

@@ -603,6 +603,7 @@ namespace ClipClop.View
 			if( notifyIconTimer != null )
 			{
 				notifyIconTimer.Stop();
+				notifyIconTimer.Tick -= this.NotifyIconClock;
 			}
 
 			SwapNotifyIcon( notifyIconTimer.prev_ );

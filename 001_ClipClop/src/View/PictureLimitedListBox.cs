@@ -225,9 +225,10 @@ namespace ClipClop.View
 
             catch (System.Runtime.InteropServices.ExternalException err)
             {
-                // The clipboard can be held by another process. In that case the error is only
-                // traced.
+                // The clipboard can be held by another process. In that case the error is traced
+                // and the item goes back to its place.
                 Trace.WriteLine(err);
+                base.Items.Insert(index, ip);
             }
         }
 
