@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Drawing;
 using System.Security.Cryptography;
 using System.Windows.Forms;
 using CaLib.Encryption;
 using CaLib.User;
+using CaLib.User.DynamicProperty;
 using Xunit;
 
 [assembly: CollectionBehavior( DisableTestParallelization = true )]
@@ -82,6 +84,40 @@ namespace ClipClop.Tests
 			Assert.NotEqual( plain, cipher );
 			Assert.Equal( plain, SSTCryptographer.Decrypt( cipher, "パスワード" ) );
 			Assert.ThrowsAny<CryptographicException>( () => SSTCryptographer.Decrypt( cipher, "違う" ) );
+		}
+
+		enum Plain { A = 1, B = 2 }
+		[Flags] enum Bits { X = 1, Y = 2 }
+		class Target { public Plain P { get; set; } public Bits F { get; set; } }
+
+		/// <summary>PropertyGrid が EditValue に渡す文脈のうち、EnumEditorUI が読む PropertyDescriptor だけ。</summary>
+		class Context : ITypeDescriptorContext
+		{
+			public PropertyDescriptor PropertyDescriptor { get; set; }
+			public IContainer Container { get { return null; } }
+			public object Instance { get { return null; } }
+			public void OnComponentChanged() { }
+			public bool OnComponentChanging() { return true; }
+			public object GetService( Type t ) { return null; }
+		}
+
+		static object Edit( string property, int value )
+		{
+			using( EnumEditorUI ui = new EnumEditorUI() )
+			{
+				ui.SetData( new Context { PropertyDescriptor = TypeDescriptor.GetProperties( typeof( Target ) )[property] }, null, value );
+				return ui.GetValue();
+			}
+		}
+
+		[Fact]
+		public void EnumEditorUI_GivesBackTheStartingValueWhenNothingIsChosen()
+		{
+			Assert.Equal( Plain.B, Edit( "P", 2 ) );
+			Assert.Equal( Bits.X | Bits.Y, Edit( "F", 3 ) );
+			// どの名前にも合わない初期値は、選ばずに閉じればそのまま
+			Assert.Equal( (Plain)0, Edit( "P", 0 ) );
+			Assert.Equal( (Bits)4, Edit( "F", 4 ) );
 		}
 
 		[Fact]

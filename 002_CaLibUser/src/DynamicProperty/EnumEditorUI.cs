@@ -116,6 +116,8 @@ namespace CaLib.User.DynamicProperty
         private bool m_bNoFire = false;
         // 列挙値の選択値の単体・複数を区別するフラグ
         private bool m_bFlag = false;
+        // 列挙値の初期値
+        private int m_Value = 0;
 
         #endregion
 
@@ -139,6 +141,7 @@ namespace CaLib.User.DynamicProperty
         {
             m_editorService = editorService;
             m_Type = context.PropertyDescriptor.PropertyType;
+            m_Value = value;
             if (context.PropertyDescriptor.PropertyType.GetCustomAttributes(typeof(FlagsAttribute), false).Length > 0)
             {
                 m_bFlag = true;
@@ -248,12 +251,22 @@ namespace CaLib.User.DynamicProperty
                     }
                     sb.Append(eid.Name);
                 }
+                // Nothing checked (a starting value that matched no listed name) keeps that value.
+                if (sb.Length == 0)
+                {
+                    return System.Enum.ToObject(m_Type, m_Value);
+                }
                 // Parsing comma-joined names, e.g. "A,C", gives the bitwise OR of those members.
                 return System.Enum.Parse(m_Type, sb.ToString());
             }
 
             EnumItemData eidr = (EnumItemData)lstEnumValue.SelectedItem;
-            // In single-choice mode the result is whichever item is selected.
+            // In single-choice mode the result is whichever item is selected; with none selected
+            // the starting value stays.
+            if (eidr == null)
+            {
+                return System.Enum.ToObject(m_Type, m_Value);
+            }
             return System.Enum.Parse(m_Type, eidr.Name);
 
         }
