@@ -23,7 +23,7 @@ namespace ClipClop
 			if (mutex.WaitOne(0, false))
 			{
 				Application.EnableVisualStyles();
-				Application.SetCompatibleTextRenderingDefault(defaultValue: false);
+				Application.SetCompatibleTextRenderingDefault(false);
 				StreamWriter streamWriter = null;
 				string[] commandLineArgs = Environment.GetCommandLineArgs();
 				foreach (string s in commandLineArgs)
@@ -31,8 +31,7 @@ namespace ClipClop
 					if (s.Equals("/dbg"))
 					{
 						Directory.CreateDirectory(AplSetting.APP_DATA_FOLDER_);
-						string input = Path.Combine(AplSetting.APP_DATA_FOLDER_, "debug.log");
-						streamWriter = new StreamWriter(input);
+						streamWriter = new StreamWriter(Path.Combine(AplSetting.APP_DATA_FOLDER_, "debug.log"));
 						streamWriter.AutoFlush = true;
 						// A debug log is written only when /dbg is passed.
 						Trace.Listeners.Add(new TextWriterTraceListener(TextWriter.Synchronized(streamWriter), "LogFile"));
