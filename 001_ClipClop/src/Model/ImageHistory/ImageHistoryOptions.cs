@@ -15,16 +15,16 @@ namespace ClipClop.Model.ImageHistory
 		/// Index 0 is written when enabled and index 1 when disabled, so Encode and Decode depend
 		/// on this order.
 		/// </summary>
-		private static readonly string[] strEnable = new string[2] { Resources.PValueOn, Resources.PValueOff };
+		private static readonly string[] strEnable = new string[] { Resources.PValueOn, Resources.PValueOff };
 
 		/// <summary>
 		/// The separator is also how Decode tells the enabled form from the disabled one.
 		/// </summary>
 		private static readonly char token_ = ',';
 
-		private static readonly ushort[] MAX_IMAGE_RANGE = new ushort[2] { 1, 25 };
+		private static readonly ushort[] MAX_IMAGE_RANGE = new ushort[] { 1, 25 };
 
-		private static readonly ushort[] MAX_HIGHT_RANGE = new ushort[2] { 1, 255 };
+		private static readonly ushort[] MAX_HIGHT_RANGE = new ushort[] { 1, 255 };
 
 		private ushort nMax_;
 
@@ -105,8 +105,8 @@ namespace ClipClop.Model.ImageHistory
 			}
 			// The first field is not examined. Only the count of three fields and the two numbers
 			// matter.
-			string[] array = value.Split(token_);
-			if (array.Length != 3)
+			string[] fields = value.Split(token_);
+			if (fields.Length != 3)
 			{
 				throw new ArgumentException(string.Format(Resources.EF013, value));
 			}
@@ -115,16 +115,15 @@ namespace ClipClop.Model.ImageHistory
 			{
 				// These assign the fields directly, so the MaxImage and ItemHeight range checks
 				// are not applied here.
-				nMax_ = ushort.Parse(array[1]);
-				nItemHeight_ = ushort.Parse(array[2]);
+				nMax_ = ushort.Parse(fields[1]);
+				nItemHeight_ = ushort.Parse(fields[2]);
 			}
 			catch (Exception ex)
 			{
 				// A parse failure, such as a non-number or a value above 65535, is rethrown as
 				// ArgumentException with the input and the cause.
-				string value2 = new StringBuilder(string.Format(Resources.EF013, value)).Append(Environment.NewLine).Append(ex.Message)
-					.ToString();
-				throw new ArgumentException(value2);
+				throw new ArgumentException(new StringBuilder(string.Format(Resources.EF013, value)).Append(Environment.NewLine).Append(ex.Message)
+					.ToString());
 			}
 		}
 
@@ -134,30 +133,30 @@ namespace ClipClop.Model.ImageHistory
 		/// </summary>
 		public void ModifyDynamicProperties(PropertyDescriptorList pdl)
 		{
-			PropertyDescriptor propertyDescriptor = pdl.Find("MaxImage", false);
-			if (propertyDescriptor != null)
+			PropertyDescriptor maxImageDescriptor = pdl.Find("MaxImage", false);
+			if (maxImageDescriptor != null)
 			{
-				pdl.Remove(propertyDescriptor);
+				pdl.Remove(maxImageDescriptor);
 				if (bEnable_)
 				{
-					pdl.Add(TypeDescriptor.CreateProperty(GetType(), propertyDescriptor, new BrowsableAttribute(true), new ReadOnlyAttribute(false)));
+					pdl.Add(TypeDescriptor.CreateProperty(GetType(), maxImageDescriptor, new BrowsableAttribute(true), new ReadOnlyAttribute(false)));
 				}
 				else
 				{
-					pdl.Add(TypeDescriptor.CreateProperty(GetType(), propertyDescriptor, new BrowsableAttribute(false)));
+					pdl.Add(TypeDescriptor.CreateProperty(GetType(), maxImageDescriptor, new BrowsableAttribute(false)));
 				}
 			}
-			PropertyDescriptor propertyDescriptor2 = pdl.Find("ItemHeight", false);
-			if (propertyDescriptor2 != null)
+			PropertyDescriptor itemHeightDescriptor = pdl.Find("ItemHeight", false);
+			if (itemHeightDescriptor != null)
 			{
-				pdl.Remove(propertyDescriptor2);
+				pdl.Remove(itemHeightDescriptor);
 				if (bEnable_)
 				{
-					pdl.Add(TypeDescriptor.CreateProperty(GetType(), propertyDescriptor2, new BrowsableAttribute(true), new ReadOnlyAttribute(false)));
+					pdl.Add(TypeDescriptor.CreateProperty(GetType(), itemHeightDescriptor, new BrowsableAttribute(true), new ReadOnlyAttribute(false)));
 				}
 				else
 				{
-					pdl.Add(TypeDescriptor.CreateProperty(GetType(), propertyDescriptor2, new BrowsableAttribute(false)));
+					pdl.Add(TypeDescriptor.CreateProperty(GetType(), itemHeightDescriptor, new BrowsableAttribute(false)));
 				}
 			}
 		}
