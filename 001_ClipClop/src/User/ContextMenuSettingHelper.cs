@@ -255,8 +255,7 @@ namespace ClipClop.User
 			public override string Rep(DateTime now)
 			{
 				if (null == culture_) {
-					int year =  now.Year;
-					return year.ToString(format_);
+					return now.Year.ToString(format_);
 				}
 				return now.Year.ToString(format_, culture_);
 			}

@@ -243,7 +243,6 @@ namespace ClipClop.User
 			foreach (XmlNode node in parentnode.ChildNodes)
 			{
 				XmlAttribute attr;
-				string result;
 
 				// Only sentences of the three listed types and folder names are ciphered;
 				// separators and other sentence types keep their plain text.
@@ -260,19 +259,16 @@ namespace ClipClop.User
 								attr = node.Attributes["name"];
 								if (attr != null)
 								{
-									result = SSTCryptographer.Decrypt(attr.Value, password);
-									attr.Value = result;
+									attr.Value = SSTCryptographer.Decrypt(attr.Value, password);
 								}
 
 								attr = node.Attributes["value"];
-								result = SSTCryptographer.Decrypt(attr.Value, password);
-								attr.Value = result;
+								attr.Value = SSTCryptographer.Decrypt(attr.Value, password);
 
 								attr = node.Attributes["latter"];
 								if (attr != null)
 								{
-									result = SSTCryptographer.Decrypt(attr.Value, password);
-									attr.Value = result;
+									attr.Value = SSTCryptographer.Decrypt(attr.Value, password);
 								}
 								break;
 
@@ -284,8 +280,7 @@ namespace ClipClop.User
 						attr = node.Attributes["name"];
 						// Folders always carry a name here; the recursion below handles nested
 						// folders to any depth.
-						result = SSTCryptographer.Decrypt(attr.Value, password);
-						attr.Value = result;
+						attr.Value = SSTCryptographer.Decrypt(attr.Value, password);
 						RecursiveDecrypt(node, password);
 						break;
 
@@ -306,14 +301,11 @@ namespace ClipClop.User
 			foreach (XmlNode node in parentnode.ChildNodes)
 			{
 				XmlAttribute attr;
-				string result;
-				ContextMenuSettingDefinition.SentenceType sentype;
 
 				switch (node.GetClassification())
 				{
 					case ContextMenuSettingDefinition.Classification.sentence:
-						sentype = node.GetSentenceType();
-						switch (sentype)
+						switch (node.GetSentenceType())
 						{
 							case ContextMenuSettingDefinition.SentenceType.template:
 							case ContextMenuSettingDefinition.SentenceType.execute:
@@ -321,19 +313,16 @@ namespace ClipClop.User
 								attr = node.Attributes["name"];
 								if (attr != null)
 								{
-									result = SSTCryptographer.Encrypt(attr.Value, password);
-									attr.Value = result;
+									attr.Value = SSTCryptographer.Encrypt(attr.Value, password);
 								}
 
 								attr = node.Attributes["value"];
-								result = SSTCryptographer.Encrypt(attr.Value, password);
-								attr.Value = result;
+								attr.Value = SSTCryptographer.Encrypt(attr.Value, password);
 
 								attr = node.Attributes["latter"];
 								if (attr != null)
 								{
-									result = SSTCryptographer.Encrypt(attr.Value, password);
-									attr.Value = result;
+									attr.Value = SSTCryptographer.Encrypt(attr.Value, password);
 								}
 								break;
 
@@ -343,8 +332,7 @@ namespace ClipClop.User
 
 					case ContextMenuSettingDefinition.Classification.folder:
 						attr = node.Attributes["name"];
-						result = SSTCryptographer.Encrypt(attr.Value, password);
-						attr.Value = result;
+						attr.Value = SSTCryptographer.Encrypt(attr.Value, password);
 						RecursiveEncrypt(node, password);
 						break;
 

@@ -74,18 +74,18 @@ namespace ClipClop.User
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendLine(Resources.EF008);
 			stringBuilder.AppendLine(lastReadFile_ + Environment.NewLine);
-			int num = 0;
+			int count = 0;
 			foreach (string errorMessage in errorMessages_)
 			{
 				// The check is "greater than", so up to 11 messages are listed before " ..." is
 				// added.
-				if (num > MAX_ERROR_COUNT_)
+				if (count > MAX_ERROR_COUNT_)
 				{
 					stringBuilder.AppendLine(" ...");
 					break;
 				}
 				stringBuilder.AppendLine(" " + errorMessage);
-				num++;
+				count++;
 			}
 			return stringBuilder.ToString();
 		}
