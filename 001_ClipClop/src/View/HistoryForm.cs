@@ -510,7 +510,7 @@ namespace ClipClop.View
 					try
 					{
 						//クリップボードに書き込む
-						ClipboardAdapter.SetDataObject((object)data, true);
+						ClipboardAdapter.SetDataObject(data, true);
 					}
 					catch (ExternalException)
 					{
@@ -589,8 +589,8 @@ namespace ClipClop.View
 			}
 			useBufferText_ = useBufferText;
 
-			this.listBoxPicture.ItemHeight = (int)imageHistoryOptions.ItemHeight;
-			this.listBoxPicture.SetMax((int)imageHistoryOptions.MaxImage);
+			this.listBoxPicture.ItemHeight = imageHistoryOptions.ItemHeight;
+			this.listBoxPicture.SetMax(imageHistoryOptions.MaxImage);
 			// Same toggle rule as the buffer tab: useImageHistory_ must track whether tabPage3 is
 			// present, or a later Setup call would flip it the wrong way.
 			if (useImageHistory_ != imageHistoryOptions.bEnable_)
