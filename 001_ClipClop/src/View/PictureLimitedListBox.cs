@@ -119,12 +119,12 @@ namespace ClipClop.View
         {
             // A non-Image argument becomes null here, and the thumbnail is then built from null.
             Image original = s as Image;
-            int marginLight = Settings.Default.ImageHistorySpacing;
+            int margin = Settings.Default.ImageHistorySpacing;
 
             // The thumbnail fits inside the item minus the spacing on each side. For example, a
             // width of 200 with spacing 4 gives a maximum thumbnail width of 192.
-            Image thumbnail = ImageUtil.CreateThumbnail(original, this.ClientSize.Width - marginLight * 2,
-                this.ItemHeight - marginLight * 2, marginLight);
+            Image thumbnail = ImageUtil.CreateThumbnail(original, this.ClientSize.Width - margin * 2,
+                this.ItemHeight - margin * 2, margin);
             // The list stores the pair, so the original stays available for copying back and
             // saving while only the thumbnail is drawn.
             base.InsertHead(new ImagePair(original, thumbnail));
@@ -151,8 +151,7 @@ namespace ClipClop.View
 
             e.DrawBackground();
 
-            object aaa = this.Items[e.Index];
-            Image img = ((ImagePair)aaa).thumbnail_;
+            Image img = ((ImagePair)this.Items[e.Index]).thumbnail_;
             // The thumbnail is centred in the item. For example, a 100-wide bound and a 60-wide
             // image give an offset of 20.
             e.Graphics.DrawImage(img, e.Bounds.X + (e.Bounds.Width - img.Width)/2, e.Bounds.Y + (e.Bounds.Height - img.Height)/2);
@@ -299,7 +298,7 @@ namespace ClipClop.View
 
         #endregion
 
-        #region контекстное меню
+        #region コンテキストメニュー
         
         /// <summary>
         /// コンテクストメニュー全体を有効化および無効化します。
