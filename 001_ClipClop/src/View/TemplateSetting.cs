@@ -544,14 +544,13 @@ namespace ClipClop.View
 				return;
 			}
 
-			TemplateSettingTreeNode snode = (TemplateSettingTreeNode) e.Node;
-			if( snode.Classification != ContextMenuSettingDefinition.Classification.sentence ) {
+			if( node.Classification != ContextMenuSettingDefinition.Classification.sentence ) {
 				return;
 			}
 
 			try {
-				using( TemplateItemForm itemForm = new TemplateItemForm( snode.SentenceType, snode.NameAttribute,
-					snode.ValueAttribute, snode.LatterAttribute )) {
+				using( TemplateItemForm itemForm = new TemplateItemForm( node.SentenceType, node.NameAttribute,
+					node.ValueAttribute, node.LatterAttribute )) {
 					itemForm.StartPosition = FormStartPosition.Manual;
 					itemForm.Location = Control.MousePosition;
 
@@ -559,8 +558,8 @@ namespace ClipClop.View
 					if( dr != DialogResult.OK ) {
 						return;
 					}
-					snode.EditAttribute( itemForm.SentenceType, itemForm.DispName, itemForm.DispValue, itemForm.DispLatter );
-					snode.Update();
+					node.EditAttribute( itemForm.SentenceType, itemForm.DispName, itemForm.DispValue, itemForm.DispLatter );
+					node.Update();
 					bDutyFlag_ = true;
 				}
 			}
@@ -569,7 +568,7 @@ namespace ClipClop.View
 			}
 			// Reached after a successful edit or an error, but not after Cancel, which returns
 			// from the method.
-			textBox.Text = snode.DisplayValue;
+			textBox.Text = node.DisplayValue;
 		}
 
 		void openOToolStripMenuItem_Click( object sender, EventArgs e )
