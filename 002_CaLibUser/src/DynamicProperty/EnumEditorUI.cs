@@ -298,7 +298,7 @@ namespace CaLib.User.DynamicProperty
             // During ItemCheck, CheckedItems still holds the state before the change, so a count
             // of 1 while unchecking means this is the last checked item; reverting it keeps at
             // least one value checked.
-            if (((int)e.NewValue == (int)CheckState.Unchecked) && (chklstEnumValue.CheckedItems.Count == 1))
+            if ((e.NewValue == CheckState.Unchecked) && (chklstEnumValue.CheckedItems.Count == 1))
             {
                 e.NewValue = CheckState.Checked;
             }
