@@ -579,7 +579,7 @@ namespace ClipClop.View
 			this.Close();
 		}
 
-		#region NotifyIcon DA TA
+		#region NotifyIcon DATA
 		private class NotifyIconTimer : System.Windows.Forms.Timer
 		{
 			public Icon prev_;
@@ -592,7 +592,7 @@ namespace ClipClop.View
 			}
 		}
 		static NotifyIconTimer notifyIconTimer_ = new NotifyIconTimer();
-		#endregion NotifyIcon DA TA
+		#endregion NotifyIcon DATA
 
 		/// <summary>
 		/// On tick, the timer is stopped and the icon saved when the blink started is put back.
