@@ -19,7 +19,7 @@ namespace ClipClop.User
             return doc_;
         }
 
-        // QuickDOCの配置ファイルを読み込み変換しえをメモリに格納する
+        // QTClipの配置ファイルを読み込み変換しえをメモリに格納する
         public void Read(string filePath)
         {
             // XmlDocument Readerの初期化を行う
