@@ -2,9 +2,9 @@
 # ClipClop を X (Xvfb など) の上で Mono で起動する。Windows の代役 (stubs/) を外から使わせる。
 set -e
 stubs="$(cd "$(dirname "$0")" && pwd)"
-exe="$stubs/../001_ClipClop/bin/Debug/net48/ClipClop.exe"
+exe="$stubs/../ClipClop/bin/Debug/net48/ClipClop.exe"
 [ -f "$stubs/libuser32.so" ] && [ -f "$stubs/libkernel32.so" ] && [ -f "$stubs/wmsend" ] || "$stubs/build.sh"
-[ -f "$exe" ] || dotnet build "$stubs/../001_ClipClop/ClipClop.csproj"
+[ -f "$exe" ] || dotnet build "$stubs/../ClipClop/ClipClop.csproj"
 # Xvfb のように窓マネージャとトレイの無い X では openbox と trayer を起こす
 # (openbox は他の窓マネージャが動いていればそのまま終わる)
 if command -v openbox >/dev/null && ! pgrep -x openbox >/dev/null; then

@@ -70,7 +70,7 @@ namespace ClipClop.Tests
 				try
 				{
 					Assert.True( WinStub.Pump( () => File.Exists( Path.Combine( folder, "debug.log" ) ) && File.ReadAllText( Path.Combine( folder, "debug.log" ) ).Contains( "MainForm_Load end" ), 60000 ) );
-					Assert.Equal( File.ReadAllText( Path.Combine( WinStub.Dir, "..", "001_ClipClop", "InitialTemplate.xml" ) ),
+					Assert.Equal( File.ReadAllText( Path.Combine( WinStub.Dir, "..", "ClipClop", "InitialTemplate.xml" ) ),
 						File.ReadAllText( Path.Combine( folder, "ClipClopTemplate.xml" ) ) );
 
 					using( Process second = Run( home ) )
